@@ -89,7 +89,7 @@ namespace UpdateVersion
         {
             string fleDir_Path = fleInfo.DirectoryName;
             string fleName = fleInfo.Name;
-            string newFileName = Path.Combine(fleDir_Path, fleName.Split('.')[0] + "_" + extension);
+            string newFileName = Path.Combine(fleDir_Path, Path.GetFileNameWithoutExtension(fleName) + "_" + extension);
             return newFileName;
         }
 
@@ -167,7 +167,7 @@ namespace UpdateVersion
         {
             Directory.CreateDirectory("C:\\TempDownload");
             StrFileName = "C:\\TempDownload\\PCM.zip";
-            StrUrl = "http://app.updates.example/WPFVersionUpdate/pcm.zip";
+            StrUrl = "https://app.updates.example/WPFVersionUpdate/pcm.zip";
             long intStartPos;
             FileStream objFileStream = null;
 
@@ -193,6 +193,12 @@ namespace UpdateVersion
                 }
 
                 System.IO.Stream objStream = objHttpWebRequest.GetResponse().GetResponseStream();
+                if (intStartPos > 0 && ((HttpWebResponse)objHttpWebRequest.GetResponse()).StatusCode != HttpStatusCode.PartialContent)
+                {
+                    //server sent the whole file: download it again from the start
+                    objFileStream.SetLength(0);
+                    intStartPos = 0;
+                }
 
                 if (objStream != null)
                 {
