@@ -16,7 +16,7 @@ namespace UpdateVersion
     /// </summary>
     public partial class MainWindow
     {
-        private ZipUnzipFiles obj;
+        private ZipUnzipFiles zipUnzipFiles;
         Thread thread = null;
         public delegate void MessageRecievedDelegate(Object sender, StringEventArgs eventArgs);
         public event MessageRecievedDelegate MessageRecieved;
@@ -55,12 +55,9 @@ namespace UpdateVersion
                 return;
             }
 
-            string fsize = string.Empty;
-            fsize = eventArgs.Text;
-            int retryPercentage = 0;
-            retryPercentage = Convert.ToInt32(fsize);
-            txtstatus.Text = Convert.ToString(Convert.ToInt32(((retryPercentage) / len) * 100)) + "% downloaded";
-            progressBar1.Value = Convert.ToInt32(((retryPercentage) / len) * 100);
+            int downloadedBytes = Convert.ToInt32(eventArgs.Text);
+            txtstatus.Text = Convert.ToString(Convert.ToInt32((downloadedBytes / len) * 100)) + "% downloaded";
+            progressBar1.Value = Convert.ToInt32((downloadedBytes / len) * 100);
         }
         double len;
         private void MainWindow_Loaded(object sender, RoutedEventArgs e)
@@ -118,12 +115,12 @@ namespace UpdateVersion
                     }
                 }
             }
-            DirectoryInfo[] strDirInfo = sourceDir.GetDirectories();
-            if (strDirInfo.Length == 0)
+            DirectoryInfo[] remainingDirs = sourceDir.GetDirectories();
+            if (remainingDirs.Length == 0)
                 sourceDir.Delete(true);
 
-            DirectoryInfo DirInfo1 = new DirectoryInfo(strTempFileLoc);
-            if (DirInfo1.GetDirectories().Length == 0)
+            DirectoryInfo tempDirInfo = new DirectoryInfo(strTempFileLoc);
+            if (tempDirInfo.GetDirectories().Length == 0)
             {
                 // delete temporary folder
                 Directory.Delete(strTempFileLoc, true);
@@ -234,8 +231,8 @@ namespace UpdateVersion
                 Thread.Sleep(TimeSpan.FromMilliseconds(1));
                 Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(() =>
             {
-                obj = new ZipUnzipFiles();
-                obj.UnZipFiles("C:\\TempDownload\\PCM.zip", "C:\\TempDownload\\", true);
+                zipUnzipFiles = new ZipUnzipFiles();
+                zipUnzipFiles.UnZipFiles("C:\\TempDownload\\PCM.zip", "C:\\TempDownload\\", true);
                 funSetFileLocations(new DirectoryInfo("C:\\TempDownload\\PCM"), new DirectoryInfo("C:\\PCM"));
             }
  ));
