@@ -162,7 +162,7 @@ namespace UpdateVersion
         int reconnectCounter;
         private void funResumeDownload()
         {
-            Directory.CreateDirectory("C:\\TempDownload");
+            Directory.CreateDirectory(strTempFileLoc);
             StrFileName = "C:\\TempDownload\\PCM.zip";
             StrUrl = "https://app.updates.example/WPFVersionUpdate/pcm.zip";
             long intStartPos;
@@ -181,15 +181,14 @@ namespace UpdateVersion
             }
             try
             {
-                HttpWebRequest objHttpWebRequest;
-                objHttpWebRequest = (HttpWebRequest)WebRequest.Create(StrUrl);
+                HttpWebRequest objHttpWebRequest = (HttpWebRequest)WebRequest.Create(StrUrl);
 
                 if (intStartPos > 0)
                 {
-                    objHttpWebRequest.AddRange((Convert.ToInt32(intStartPos)));
+                    objHttpWebRequest.AddRange(Convert.ToInt32(intStartPos));
                 }
 
-                System.IO.Stream objStream = objHttpWebRequest.GetResponse().GetResponseStream();
+                Stream objStream = objHttpWebRequest.GetResponse().GetResponseStream();
                 if (intStartPos > 0 && ((HttpWebResponse)objHttpWebRequest.GetResponse()).StatusCode != HttpStatusCode.PartialContent)
                 {
                     //server sent the whole file: download it again from the start
@@ -214,14 +213,13 @@ namespace UpdateVersion
                 }
 
                 byte[] arrDownLoadData = new byte[1024];
-                int intSize = 0;
-                intSize = objStream.Read(arrDownLoadData, 0, 1024);
+                int intSize = objStream.Read(arrDownLoadData, 0, arrDownLoadData.Length);
                 while (intSize > 0)
                 {
                     objFileStream.Write(arrDownLoadData, 0, intSize);
-                    intSize = objStream.Read(arrDownLoadData, 0, 1024);
+                    intSize = objStream.Read(arrDownLoadData, 0, arrDownLoadData.Length);
                     objFleInformation = new FileInfo(StrFileName);
-                    MessageRecieved((object)this, new StringEventArgs((objFleInformation.Length).ToString()));
+                    MessageRecieved(this, new StringEventArgs(objFleInformation.Length.ToString()));
                 }
 
                 objFileStream.Close();
@@ -232,7 +230,7 @@ namespace UpdateVersion
                 Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(() =>
             {
                 zipUnzipFiles = new ZipUnzipFiles();
-                zipUnzipFiles.UnZipFiles("C:\\TempDownload\\PCM.zip", "C:\\TempDownload\\", true);
+                zipUnzipFiles.UnZipFiles(StrFileName, "C:\\TempDownload\\", true);
                 funSetFileLocations(new DirectoryInfo("C:\\TempDownload\\PCM"), new DirectoryInfo("C:\\PCM"));
             }
  ));
@@ -244,7 +242,7 @@ namespace UpdateVersion
                 if (reconnectCounter == 5)
                 {
                     MessageBox.Show("Check internet conn, and try after sometime");
-                    ShutdownRecieved((object)this, new StringEventArgs("Check internet conn, and try after sometime"));
+                    ShutdownRecieved(this, new StringEventArgs("Check internet conn, and try after sometime"));
                     return;
                 }
                 Thread.Sleep(5000);
@@ -252,14 +250,14 @@ namespace UpdateVersion
                 thread.IsBackground = true;
                 thread.Start();
             }
-            catch (System.Net.WebException)
+            catch (WebException)
             {
                 reconnectCounter++;
                 objFileStream.Close();
                 if (reconnectCounter == 5)
                 {
                     MessageBox.Show("Check internet conn, and try after sometime");
-                    ShutdownRecieved((object)this, new StringEventArgs("Check internet conn, and try after sometime"));
+                    ShutdownRecieved(this, new StringEventArgs("Check internet conn, and try after sometime"));
                     return;
                 }
                 Thread.Sleep(5000);
