@@ -11,7 +11,6 @@ namespace UpdateVersion
         {
             var ArrFiles = GenerateFileList(inputFolderPath);
             int TrimLength = Directory.GetParent(inputFolderPath).ToString().Length;
-            string OutputFilePath = inputFolderPath + "\\" + outputPathAndFile;
 
             FileStream ObjFileStream;
             var ObjZipOutputStream = new ZipOutputStream(File.Create(outputPathAndFile));
@@ -57,13 +56,11 @@ namespace UpdateVersion
                 fils.Add(Dir + "/");
             }
 
+            foreach (string dirs in Directory.GetDirectories(Dir))
             {
-                foreach (string dirs in Directory.GetDirectories(Dir))
+                foreach (object obj in GenerateFileList(dirs))
                 {
-                    foreach (object obj in GenerateFileList(dirs))
-                    {
-                        fils.Add(obj);
-                    }
+                    fils.Add(obj);
                 }
             }
             return fils;
@@ -74,8 +71,6 @@ namespace UpdateVersion
         public void UnZipFiles(string zipPathAndFile, string outputFolder, bool deleteZipFile)
         {
             ZipInputStream s = new ZipInputStream(File.OpenRead(zipPathAndFile));
-
-            String pathFilename = string.Empty;
 
             string baseFolder = Path.GetFullPath(outputFolder + "\\");
             if (!baseFolder.EndsWith(Path.DirectorySeparatorChar.ToString()))
@@ -118,7 +113,7 @@ namespace UpdateVersion
                     FileStream streamWriter = File.Create(strFilename);
 
                     int size = 2048;
-                    byte[] data = new byte[2048];
+                    byte[] data = new byte[size];
                     while (true)
                     {
                         size = s.Read(data, 0, data.Length);
